@@ -11,8 +11,8 @@ def day(n):
     return max(JAN1, TODAY - datetime.timedelta(days=n))
 
 
-# (BillNO, PersonID, OvertimeDate): 15 rows of this year, two of last year
-ROWS = [('A%d' % i, 'E01', day(i * 30)) for i in range(9)] + [('B%d' % i, 'E02', day(i * 50)) for i in range(4)]
+# (BillNO, PersonID, OvertimeDate): 11 rows of this year (a page and one), two of last year
+ROWS = [('A%d' % i, 'E01', day(i * 40)) for i in range(7)] + [('B%d' % i, 'E02', day(i * 90)) for i in range(2)]
 ROWS += [('A9', 'E01', JAN1), ('B9', 'E02', JAN1), ('A0L', 'E01', LAST), ('B0L', 'E02', LAST)]
 
 
