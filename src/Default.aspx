@@ -28,9 +28,9 @@
                 <asp:Parameter Name="SortColumn" />
                 <asp:Parameter Name="startRowIndex" Type="Int32" />
                 <asp:Parameter Name="maximumRows" Type="Int32" />
-                <asp:QueryStringParameter Name="mg_id" QueryStringField="mg_id" Type="String" />
+                <asp:QueryStringParameter Name="mg_id" QueryStringField="mg_id" />
                 <asp:Parameter Name="OvertimeDate" />
-                <asp:ControlParameter Name="set_ClockDate" ControlID="set_ClockDate" PropertyName="Text" DefaultValue="19110101" Type="String" />
+                <asp:ControlParameter Name="set_ClockDate" ControlID="set_ClockDate" PropertyName="Text" DefaultValue="19110101" />
             </SelectParameters>
         </asp:ObjectDataSource>
     </form>
