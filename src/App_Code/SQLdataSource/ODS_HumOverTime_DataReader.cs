@@ -27,7 +27,7 @@ public class ODS_HumOverTime_DataReader
     {
         PersonalLibrary.Common_Func cf = new PersonalLibrary.Common_Func();
         String sqlstr = "";
-        SqlConnection objConn = new SqlConnection(Sql_ConnString); ;
+        SqlConnection objConn = new SqlConnection(Sql_ConnString);
         if (set_ClockDate == "19110101")
         {
             DateTime Sdate = new DateTime();
@@ -109,7 +109,7 @@ public class ODS_HumOverTime_DataReader
         HttpContext context = HttpContext.Current;
         PersonalLibrary.Common_Func cf = new PersonalLibrary.Common_Func();
         String sqlstr = "";
-        SqlConnection objConn = new SqlConnection(Sql_ConnString); ;
+        SqlConnection objConn = new SqlConnection(Sql_ConnString);
 
         if (set_ClockDate == "19110101")
         {
