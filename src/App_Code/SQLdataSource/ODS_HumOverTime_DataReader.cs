@@ -36,8 +36,8 @@ public class ODS_HumOverTime_DataReader
             Sdate = cf.Get_SchoolYear();   //取今年的第一天
             Edate = DateTime.Now;              //今天為 end 
 
-            int S_date = Convert.ToInt32(cf.Date_2_Int(Sdate));
-            int E_date = Convert.ToInt32(cf.Date_2_Int(Edate));
+            int S_date = cf.Date_2_Int(Sdate);
+            int E_date = cf.Date_2_Int(Edate);
 
             sqlstr = "SELECT IDENTITY(int, 1, 1) AS RowNumber, c.Flag,c.BillNO,c.RowNo,c.PersonID,c.OvertimeDate,c.BeginTime,c.EndTime,";
             sqlstr += "c.FieldCCount,c.HolidayCount INTO #temp0 ";
@@ -119,8 +119,8 @@ public class ODS_HumOverTime_DataReader
             Sdate = cf.Get_SchoolYear();   //取今年的第一天
             Edate = DateTime.Now;              //今天為 end 
 
-            int S_date = Convert.ToInt32(cf.Date_2_Int(Sdate));
-            int E_date = Convert.ToInt32(cf.Date_2_Int(Edate));
+            int S_date = cf.Date_2_Int(Sdate);
+            int E_date = cf.Date_2_Int(Edate);
 
             sqlstr = "SELECT IDENTITY(int, 1, 1) AS RowNumber, c.Flag,c.BillNO,c.RowNo,c.PersonID,c.OvertimeDate,c.BeginTime,c.EndTime,";
             sqlstr += "c.FieldCCount,c.HolidayCount INTO #temp0 ";
