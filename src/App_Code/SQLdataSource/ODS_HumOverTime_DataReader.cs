@@ -54,13 +54,13 @@ public class ODS_HumOverTime_DataReader
             sqlstr += " ( c.OvertimeDate between @Sdate and @Edate ) ";
             sqlstr += " ORDER BY c.OvertimeDate DESC ;";
              sqlstr += " SELECT * from #temp0 ";
-             string ss = sqlstr + " where RowNumber Between " + (startRowIndex + 1).ToString() + " And " + (startRowIndex + maximumRows).ToString();    //分頁 - 只取出 ? 至 ? 筆..
+             string pagesql = sqlstr + " where RowNumber Between " + (startRowIndex + 1).ToString() + " And " + (startRowIndex + maximumRows).ToString();    //分頁 - 只取出 ? 至 ? 筆..
 
-            ss += " ORDER BY OvertimeDate DESC; DROP TABLE #temp0 ";
+            pagesql += " ORDER BY OvertimeDate DESC; DROP TABLE #temp0 ";
 
             SqlCommand objCmd = new SqlCommand();
             objCmd.Connection = objConn;
-            objCmd.CommandText = ss;
+            objCmd.CommandText = pagesql;
 
             objCmd.Parameters.AddWithValue("mg_id", mg_id);
             objCmd.Parameters.AddWithValue("Sdate", S_date);
@@ -88,13 +88,13 @@ public class ODS_HumOverTime_DataReader
             sqlstr += sqlstr2;
             sqlstr += " ORDER BY c.OvertimeDate DESC ;";
              sqlstr += " SELECT * from #temp0 ";
-             string ss = sqlstr + " where RowNumber Between " + (startRowIndex + 1).ToString() + " And " + (startRowIndex + maximumRows).ToString();    //分頁 - 只取出 ? 至 ? 筆..
+             string pagesql = sqlstr + " where RowNumber Between " + (startRowIndex + 1).ToString() + " And " + (startRowIndex + maximumRows).ToString();    //分頁 - 只取出 ? 至 ? 筆..
 
-            ss += " ORDER BY OvertimeDate DESC; DROP TABLE #temp0 ";
+            pagesql += " ORDER BY OvertimeDate DESC; DROP TABLE #temp0 ";
 
             SqlCommand objCmd = new SqlCommand();
             objCmd.Connection = objConn;
-            objCmd.CommandText = ss;
+            objCmd.CommandText = pagesql;
 
             objCmd.Parameters.AddWithValue("mg_id", mg_id);
 
